@@ -48,7 +48,7 @@ namespace dorbebex.clr2xml
                 // Value types such as structs and enums are neither class nor interface, so no
                 // formatter is made for them.
                 Trace.WriteLineIf(stch.TraceError,
-                    "Error does not know type for '{0}'", typeName);
+                    string.Format("Error does not know type for '{0}'", typeName));
                 return null;
             }
             return null;
