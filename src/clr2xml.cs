@@ -156,7 +156,11 @@ namespace dorbebex.clr2xml
         }
         public DataSet toDataset(DataSet ds)
         {
-            return null;
+            StringWriter sw = new StringWriter();
+            Out = sw;
+            toXML();
+            ds.ReadXml(new StringReader(sw.ToString()));
+            return ds;
         }
     }
     public class ClassFormatter : TypeFormatter

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -92,6 +93,26 @@ namespace dorbebex.clr2xml.Tests
             XElement tryParse = root.Element("methods").Elements("method")
                 .First(m => (string)m.Attribute("name") == "TryParse" && (string)m.Element("parameters").Elements("parameter").First().Attribute("type") == "System.String");
             Assert.Equal("out", (string)tryParse.Element("parameters").Elements("parameter").Last().Attribute("direction"));
+        }
+    
+        static string[] Names(DataTable table)
+        {
+            return table.Rows.Cast<DataRow>().Select(r => r["name"] as string).ToArray();
+        }
+
+        [Fact]
+        public void DatasetHoldsTheSameDescription()
+        {
+            DataSet ds = new ClassFormatter(typeof(System.Collections.Hashtable)).toDataset(new DataSet());
+            Assert.Equal(new[] { "System.Collections.Hashtable" }, Names(ds.Tables["Class"]));
+            Assert.Contains("Add", Names(ds.Tables["method"]));
+            Assert.Contains("key", Names(ds.Tables["parameter"]));
+            Assert.Contains("value", Names(ds.Tables["parameter"]));
+            new ClassFormatter(typeof(Version)).toDataset(ds);
+            Assert.Equal(new[] { "System.Collections.Hashtable", "System.Version" }, Names(ds.Tables["Class"]));
+            DataSet list = new InterfaceFormatter(typeof(System.Collections.IList)).toDataset(new DataSet());
+            Assert.Contains("System.Collections.IList", Names(list.Tables["interface"]));
+            Assert.Contains("Insert", Names(list.Tables["method"]));
         }
     }
 }
