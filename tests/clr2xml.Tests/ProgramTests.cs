@@ -94,7 +94,7 @@ namespace dorbebex.clr2xml.Tests
                 .First(m => (string)m.Attribute("name") == "TryParse" && (string)m.Element("parameters").Elements("parameter").First().Attribute("type") == "System.String");
             Assert.Equal("out", (string)tryParse.Element("parameters").Elements("parameter").Last().Attribute("direction"));
         }
-    
+
         static string[] Names(DataTable table)
         {
             return table.Rows.Cast<DataRow>().Select(r => r["name"] as string).ToArray();
