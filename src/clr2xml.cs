@@ -151,14 +151,16 @@ namespace dorbebex.clr2xml
             // A full end tag is written, so an empty type still gets a separate closing tag
             // instead of a self-closed element.
             tw.WriteFullEndElement();
-            // Closing the XmlTextWriter also closes the TextWriter it wraps.
-            tw.Close();
+            // Flushed, not closed: closing the XmlTextWriter would also close Out, the console.
+            tw.Flush();
         }
         public DataSet toDataset(DataSet ds)
         {
             StringWriter sw = new StringWriter();
+            TextWriter console = Out;
             Out = sw;
             toXML();
+            Out = console;
             ds.ReadXml(new StringReader(sw.ToString()));
             return ds;
         }

@@ -95,6 +95,27 @@ namespace dorbebex.clr2xml.Tests
             Assert.Equal("out", (string)tryParse.Element("parameters").Elements("parameter").Last().Attribute("direction"));
         }
 
+        [Fact]
+        public void ConsoleStaysOpenAfterEachType()
+        {
+            TextWriter oldOut = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                TypeFormatter version = new ClassFormatter(typeof(Version));
+                version.toDataset(new DataSet());
+                version.toXML();
+                new InterfaceFormatter(typeof(IDisposable)).toXML();
+            }
+            finally
+            {
+                Console.SetOut(oldOut);
+            }
+            Assert.Contains("name=\"System.Version\"", output.ToString());
+            Assert.Contains("name=\"System.IDisposable\"", output.ToString());
+        }
+
         static string[] Names(DataTable table)
         {
             return table.Rows.Cast<DataRow>().Select(r => r["name"] as string).ToArray();
