@@ -98,8 +98,8 @@ namespace dorbebex.clr2xml
                     tw.WriteAttributeString("", "name", "", par.Name);
                     tw.WriteAttributeString("", "type", "", par.ParameterType.FullName);
                     if (par.IsOptional) tw.WriteAttributeString("", "optional", "", "true");
-                    if (par.IsIn) tw.WriteAttributeString("", "direction", "", "in");
-                    if (par.IsOut) tw.WriteAttributeString("", "direction", "", "out");
+                    if (par.IsIn && !par.IsOut) tw.WriteAttributeString("", "direction", "", "in");
+                    if (par.IsOut) tw.WriteAttributeString("", "direction", "", par.IsIn ? "inout" : "out");
                     if (par.IsRetval) tw.WriteAttributeString("", "direction", "", "ret");
                     tw.WriteEndElement();
                 }

@@ -93,6 +93,8 @@ namespace dorbebex.clr2xml.Tests
             XElement tryParse = root.Element("methods").Elements("method")
                 .First(m => (string)m.Attribute("name") == "TryParse" && (string)m.Element("parameters").Elements("parameter").First().Attribute("type") == "System.String");
             Assert.Equal("out", (string)tryParse.Element("parameters").Elements("parameter").Last().Attribute("direction"));
+            XElement marshal = XElement.Parse(Run("System.Runtime.InteropServices.Marshal").output);
+            Assert.Contains(marshal.Descendants("parameter"), p => (string)p.Attribute("direction") == "inout");
         }
 
         [Fact]
