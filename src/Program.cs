@@ -20,7 +20,7 @@ namespace dorbebex.clr2xml
             TypeFormatter fmt = TypeFormatter.GetType(args[0], stch);
             if (fmt == null)
             {
-                Console.Error.WriteLine(string.Format("Type '{0}' is unknown", args[0]));
+                Console.Error.WriteLine("Type '{0}' is unknown", args[0]);
                 return 1;
             }
             fmt.toXML();
